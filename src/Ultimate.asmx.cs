@@ -15,7 +15,6 @@ using Infinity.Shared.C.Security;
 using Infinity.SM.C.Admin;
 using Newtonsoft.Json;
 using DevExpress.XtraReports.UI;
-using DevExpress.XtraPrinting;
 using Infinity.SM.Entity;
 
 namespace VendorSystemService

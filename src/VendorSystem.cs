@@ -6,7 +6,6 @@ using System.Web.Services;
 using Infinity.Shared.C.Globals;
 using Shared.Library;
 using System.Data;
-using Infinity.Shared.C.GlobalsERP;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using VendorSystemService.Class;
@@ -1296,7 +1295,7 @@ namespace VendorSystemService
                 switch (doctype)
                 {
                     case 0: //Invoice
-                        invoicefilepathname = invoicepath + "\\" + date + "\\" + filename + "." + filetype;
+                        invoicefilepathname = Path.Combine(invoicepath, date, filename + "." + filetype);
                         file = Convert.FromBase64String(filedata);
                         fileinfo = new FileInfo(invoicefilepathname);
                         if (!Directory.Exists(invoicefilepathname))
@@ -1306,7 +1305,7 @@ namespace VendorSystemService
                         break;
 
                     case 1: //Balance close
-                        closefilepathname = closefilepath + "\\" + date + "\\" + filename + "." + filetype;
+                        closefilepathname = Path.Combine(closefilepath, date, filename + "." + filetype);
                         file = Convert.FromBase64String(filedata);
                         fileinfo = new FileInfo(closefilepathname);
                         if (!Directory.Exists(closefilepathname))
@@ -1315,7 +1314,7 @@ namespace VendorSystemService
                         File.WriteAllBytes(fileinfo.FullName, file);
                         break;
                     case 2: //Image
-                        invImgfilepathname = invimgpath + "\\" + date + "\\" + filename + "." + filetype;
+                        invImgfilepathname = Path.Combine(invimgpath, date, filename + "." + filetype);
                         file = Convert.FromBase64String(filedata);
                         fileinfo = new FileInfo(invImgfilepathname);
                         if (!Directory.Exists(invImgfilepathname))
@@ -1324,7 +1323,7 @@ namespace VendorSystemService
                         File.WriteAllBytes(fileinfo.FullName, file);
                         break;
                     case 3: //Doc
-                        invDocfilepathname = invdocpath + "\\" + date + "\\" + filename + "." + filetype;
+                        invDocfilepathname = Path.Combine(invdocpath, date, filename + "." + filetype);
                         file = Convert.FromBase64String(filedata);
                         fileinfo = new FileInfo(invDocfilepathname);
                         if (!Directory.Exists(invDocfilepathname))
@@ -1333,7 +1332,7 @@ namespace VendorSystemService
                         File.WriteAllBytes(fileinfo.FullName, file);
                         break;
                     case 4: //ADoc
-                        invADocfilepathname = invadocpath + "\\" + date + "\\" + filename + "." + filetype;
+                        invADocfilepathname = Path.Combine(invadocpath, date, filename + "." + filetype);
                         file = Convert.FromBase64String(filedata);
                         fileinfo = new FileInfo(invADocfilepathname);
                         if (!Directory.Exists(invADocfilepathname))

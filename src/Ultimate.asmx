@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="Ultimate.asmx.cs" Class="VendorSystemService.Ultimate" %>

@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" CodeBehind="VendorSystem.cs" Class="VendorSystemService.VendorSystem" %>
