@@ -1,4 +1,4 @@
-// Stand-in for the ERP's client library (Infinity.SM.C.Admin, Infinity.SM.Entity): the logged user's row of Users.xml.
+// Stand-in for the ERP's client library and application server (Infinity.SM.C.Admin, Infinity.SM.Entity): the logged user's row of Users.xml.
 using System.Data;
 using Infinity.Shared.C.Globals;
 using Infinity.Shared.C.Security;

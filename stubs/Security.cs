@@ -1,4 +1,4 @@
-// Stand-in for the ERP's client library (Infinity.Shared.C.Security): login against Users.xml in the ERP_DATA folder.
+// Stand-in for the ERP's client library and application server (Infinity.Shared.C.Security): login against Users.xml in the ERP_DATA folder.
 using System.Data;
 using System.Linq;
 using Shared.Library;

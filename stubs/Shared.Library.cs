@@ -1,4 +1,4 @@
-// Stand-in for the ERP's client library (Shared.Library): the conversions that the service calls.
+// Stand-in for the ERP's client library and application server (Shared.Library): the conversions that the service calls.
 using System;
 using System.Globalization;
 

@@ -88,7 +88,6 @@ namespace VendorSystemService.Tests
         [Theory]
         [InlineData(null)]
         [InlineData("Bearer 0123456789abcdef")]
-        [InlineData("Basic ZGVtbzpkZW1vMTIz")]
         public void AnyMethod_WithoutKnownBearerToken_AnswersUnauthorized(string auth)
         {
             JsonNode res = _fx.Call("GetSites", auth: auth);

@@ -50,7 +50,11 @@ namespace VendorSystemService.Tests
 
             for (var until = DateTime.Now.AddMinutes(2); Token == null; Thread.Sleep(500))
             {
-                if (DateTime.Now > until || _host.HasExited) throw new Exception("the service did not start:\n" + log);
+                if (DateTime.Now > until || _host.HasExited)
+                {
+                    Dispose();
+                    throw new Exception("the service did not start:\n" + log);
+                }
                 try { Token = (string)Login("demo", "demo123")["access_token"]; } catch (Exception) { }
             }
         }
