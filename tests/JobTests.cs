@@ -74,7 +74,7 @@ namespace VendorSystemService.Tests
         public void RemoteLogin_CompanyFromQueryReachesLaterErpCalls()
         {
             JsonNode login = _fx.Call("RemoteLogin", "{}", "?cpnyid=07&remoteip=127.0.0.1&remoteport=9000&version=1.2",
-                auth: "Basic " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("demo:demo123")));
+                auth: ServiceFixture.Basic("demo", "demo123"));
             string token = (string)login["access_token"];
             Assert.NotNull(token);
 

@@ -59,8 +59,10 @@ namespace VendorSystemService.Tests
             }
         }
 
-        public JsonNode Login(string user, string password) =>
-            Send(HttpMethod.Post, "Login", "{}", "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password)));
+        public static string Basic(string user, string password) =>
+            "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password));
+
+        public JsonNode Login(string user, string password) => Send(HttpMethod.Post, "Login", "{}", Basic(user, password));
 
         /// <summary>A call as the client makes it: JSON content, bearer token of the sample user unless another is given.</summary>
         public JsonNode Call(string method, string body = "{}", string query = "", HttpMethod verb = null, string auth = "")
