@@ -106,6 +106,12 @@ namespace VendorSystemService
 
                 if (ReadConfig())
                 {
+                    if (!_ERPConfig.Tables[0].Rows.Cast<DataRow>().Any(r => r["Server"].ToString() == remoteip && Convert.ToInt32(r["Port"]) == remoteport))
+                    {
+                        SendError(401, "Unauthorized");
+                        return;
+                    }
+
                     CGlobalsERP globals = InitGlobals(cpnyid, remoteip, remoteport, version);
 
                     string rel = AppServerLogin(globals, usr, pwd);
@@ -192,6 +198,7 @@ namespace VendorSystemService
         protected CResult GetSystemConstants(CGlobalsERP globals, string ConstType)
         {
             if (_Constants == null) LoadConstants(globals);
+            if (_Constants == null) return new CResult(1, "Тогтмолын мэдээллийг авахад алдаа гарлаа.", null);
 
             Thread.Sleep(300);
             var rows = _Constants.Select("ConstType = '" + (ConstType ?? "").Replace("'", "''") + "'");

@@ -707,6 +707,7 @@ namespace VendorSystemService
 
                     foreach (var invoice in invoices)
                     {
+                        invoicefilepathname = "";
                         if (invoice.RowStatus == "U")
                         {
                             foreach (FileRawInv file in invoice.Files)
@@ -1290,6 +1291,9 @@ namespace VendorSystemService
             try
             {
                 string date = DateTime.Now.ToString("yyyyMMdd");
+                // The file name stays inside the day's folder.
+                if (!Path.GetFullPath(Path.Combine(date, filename + "." + filetype)).StartsWith(Path.GetFullPath(date) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                    throw new ArgumentException("Файлын нэр буруу байна: " + filename + "." + filetype);
                 byte[] file;
                 FileInfo fileinfo;
                 switch (doctype)
@@ -1342,9 +1346,9 @@ namespace VendorSystemService
                         break;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                SendError(int.MaxValue, ex.Message);
+                throw;
             }
         }
         #endregion

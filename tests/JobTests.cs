@@ -73,10 +73,15 @@ namespace VendorSystemService.Tests
         [Fact]
         public void RemoteLogin_CompanyFromQueryReachesLaterErpCalls()
         {
-            JsonNode login = _fx.Call("RemoteLogin", "{}", "?cpnyid=07&remoteip=127.0.0.1&remoteport=9000&version=1.2",
+            JsonNode login = _fx.Call("RemoteLogin", "{}", "?cpnyid=07&remoteip=127.0.0.1&remoteport=8000&version=1.2",
                 auth: ServiceFixture.Basic("demo", "demo123"));
             string token = (string)login["access_token"];
             Assert.NotNull(token);
+
+            JsonNode otherServer = _fx.Call("RemoteLogin", "{}", "?cpnyid=07&remoteip=127.0.0.1&remoteport=9000&version=1.2",
+                auth: ServiceFixture.Basic("demo", "demo123"));
+            Assert.Equal(401, (int)otherServer["error_code"]);
+            Assert.Null(otherServer["access_token"]);
 
             _fx.Answers();
             JsonNode data = _fx.Call("GetVendors", "{\"VendID\":\"V9\"}", auth: "Bearer " + token)["data"];
@@ -229,6 +234,12 @@ namespace VendorSystemService.Tests
             Assert.Equal("INV1", (string)failed["InvoiceNo"]);
             Assert.Equal(1, (int)failed["ResultType"]);
             Assert.NotEmpty((string)failed["ResultDescr"]);
+
+            _fx.Answers();
+            string badFileFirst = "{\"invoices\":[{\"InvoiceNo\":\"INV3\",\"RowStatus\":\"U\",\"Files\":[{\"FileData\":\"data:x;base64,@@\",\"FileType\":\"pdf\"}]},"
+                + $"{{\"InvoiceNo\":\"INV4\",\"RowStatus\":\"U\",\"Files\":[{File("pdf")}]}}]}}";
+            Assert.Equal(int.MaxValue, (int)_fx.Call("SetInvoice", badFileFirst, verb: HttpMethod.Post)["error_code"]);
+            Assert.Equal(NotFound, (string)GetFile("GetFileERP", $@"C:\WebFiles\Invoice/{_today}/INV4.pdf")["description"]);
         }
 
         [Fact]
