@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text.Json.Nodes;
@@ -22,7 +21,6 @@ namespace VendorSystemService.Tests
         private const string SaleItemColumns = "SalesNo Qty Descr StandardPrice ItemDueAmount NHATAmt InvtID BarCode";
         private const string DocColumns = "CpnyID VendID BeginBalance TotalTransactionAmt EndBalance CrAmt DrAmt";
         private const string DocItemColumns = "DocNo PerPost DocType TxnDate TxnEmpCode TotalAmt Acct Sub Status StatusName Descr BeginBalance CrAmt DrAmt EndBalance";
-        private const string Pdf = "data:application/pdf;base64,JVBERi0x";
 
         private readonly ServiceFixture _fx;
         private readonly string _today = DateTime.Now.ToString("yyyyMMdd");
