@@ -62,15 +62,13 @@ namespace VendorSystemService
                 CGlobalsERP oGERP;
                 if (CheckLogin(out oGERP))
                 {
-                    CResult oret = new CResult();
-                    oret = ExecuteStoredProc(oGERP, "uspis_GET_InventoryFields", "SM", "<NewDataSet></NewDataSet>", "");
+                    CResult oret = ExecuteStoredProc(oGERP, "uspis_GET_InventoryFields", "SM", "<NewDataSet></NewDataSet>", "");
                     if (oret.retType != 0)
                     {
                         SendResult(oret);
                         return;
                     }
-                    DataSet oDs = new DataSet();
-                    oDs = oret.retData as DataSet;
+                    DataSet oDs = oret.retData as DataSet;
                     oDs.Tables[0].TableName = "ProductClass";
                     oDs.Tables[1].TableName = "MaterialTypes";
                     oDs.Tables[2].TableName = "InventoryColumns";
@@ -98,22 +96,19 @@ namespace VendorSystemService
                 CGlobalsERP oGERP;
                 if (CheckLogin(out oGERP))
                 {
-                    CResult oret = new CResult();
-
                     String JsonBody = GetJsonBody();
                     XDocument xml = JsonConvert.DeserializeXNode(JsonBody, "NewDataSet");
                     xml.Descendants().Where(e => e.IsEmpty).Remove();
 
 
-                    oret = ExecuteStoredProc(oGERP, "uspis_GET_InventoryVendorAPI", "SM", xml.ToString(), "");
+                    CResult oret = ExecuteStoredProc(oGERP, "uspis_GET_InventoryVendorAPI", "SM", xml.ToString(), "");
                     if (oret.retType != 0)
                     {
                         SendResult(oret);
                         return;
                     }
 
-                    DataSet oDs = new DataSet();
-                    oDs = oret.retData as DataSet;
+                    DataSet oDs = oret.retData as DataSet;
                     oDs.Tables[0].TableName = "inInventory";
                     SendResult(oDs);
                 }
@@ -151,8 +146,7 @@ namespace VendorSystemService
                         SendResult(oret);
                         return;
                     }
-                    DataSet oDs = new DataSet();
-                    oDs = oret.retData as DataSet;
+                    DataSet oDs = oret.retData as DataSet;
                     oDs.Tables[0].TableName = "poOrder";
                     oDs.Tables[1].TableName = "poOrderItem";
 
@@ -241,8 +235,7 @@ namespace VendorSystemService
                         SendResult(oret);
                         return;
                     }
-                    DataSet oDs = new DataSet();
-                    oDs = oret.retData as DataSet;
+                    DataSet oDs = oret.retData as DataSet;
                     oDs.Tables[0].TableName = "wsPurchaseReturn";
                     oDs.Tables[1].TableName = "wsPurchaseReturnItem";
 
@@ -337,8 +330,7 @@ namespace VendorSystemService
                         SendResult(oret);
                         return;
                     }
-                    DataSet oDs = new DataSet();
-                    oDs = oret.retData as DataSet;
+                    DataSet oDs = oret.retData as DataSet;
                     oDs.Tables[0].TableName = "poPurchasePrice";
                     oDs.Tables[1].TableName = "poPurchasePriceHistory";
 
@@ -416,8 +408,7 @@ namespace VendorSystemService
                     CResult oret = ExecuteStoredProc(oGERP, "usppo_SELECT_SiteID_ForVendorSystem", "SM", "", "");
                     if (oret.retType == 0)
                     {
-                        DataSet oDs = new DataSet();
-                        oDs = oret.retData as DataSet;
+                        DataSet oDs = oret.retData as DataSet;
                         oDs.Tables[0].TableName = "inSite";
                         SendResult(oDs);
                     }
@@ -446,7 +437,6 @@ namespace VendorSystemService
                 CGlobalsERP oGERP;
                 if (CheckLogin(out oGERP))
                 {
-                    DataSet oDs = new DataSet();
                     String JsonBody = GetJsonBody();
 
                     XDocument xml = JsonConvert.DeserializeXNode(JsonBody, "NewDataSet");
@@ -454,7 +444,7 @@ namespace VendorSystemService
                     CResult oret = ExecuteStoredProc(oGERP, "uspms_SELECT_InvtBalance_ForVendorSystem", "IN", xml.ToString(), "");
                     if (oret.retType == 0)
                     {
-                        oDs = oret.retData as DataSet;
+                        DataSet oDs = oret.retData as DataSet;
                         List<VendorBalance> vbs = new List<VendorBalance>();
                         if (oDs.Tables[0].Rows.Count > 0)
                         {
@@ -520,8 +510,7 @@ namespace VendorSystemService
                     CResult oret = ExecuteStoredProc(oGERP, "uspws_GET_psSales_ForVendorSystem", "IN", xml.ToString(), "");
                     if (oret.retType == 0)
                     {
-                        DataSet oDs = new DataSet();
-                        oDs = oret.retData as DataSet;
+                        DataSet oDs = oret.retData as DataSet;
 
                         List<Sales> sales = new List<Sales>();
                         foreach (DataRow dr in oDs.Tables[0].Rows)
@@ -600,8 +589,7 @@ namespace VendorSystemService
                     CResult oret = ExecuteStoredProc(oGERP, "usppo_GET_Vendors_ForVendorSystem", "SM", xml.ToString(), "");
                     if (oret.retType == 0)
                     {
-                        DataSet oDs = new DataSet();
-                        oDs = oret.retData as DataSet;
+                        DataSet oDs = oret.retData as DataSet;
                         oDs.Tables[0].TableName = "apVendor";
                         SendResult(oDs);
                     }
@@ -638,8 +626,7 @@ namespace VendorSystemService
                     CResult oret = ExecuteStoredProc(oGERP, "uspcm_ReportARAP_TxnForVendorSystem", "IN", xml.ToString(), "");
                     if (oret.retType == 0)
                     {
-                        DataSet oDs = new DataSet();
-                        oDs = oret.retData as DataSet;
+                        DataSet oDs = oret.retData as DataSet;
                         oDs.Tables[0].TableName = "Doc";
                         oDs.Tables[1].TableName = "DocItem";
 
@@ -729,11 +716,10 @@ namespace VendorSystemService
 
                         InvoiceResult oinvr;
 
-                        CResult oret = ExecuteStoredProc(oGERP, "uspis_MOD_apInvoice", "IN", xmlstr.ToString(), "");
+                        CResult oret = ExecuteStoredProc(oGERP, "uspis_MOD_apInvoice", "IN", xmlstr, "");
                         if (oret.retType == 0)
                         {
-                            DataSet oDs = new DataSet();
-                            oDs = oret.retData as DataSet;
+                            DataSet oDs = oret.retData as DataSet;
 
                             oinvr = new InvoiceResult();
                             oinvr.Status = invoice.Status;
@@ -812,11 +798,10 @@ namespace VendorSystemService
 
                         InvtRequestResponse oprice = new InvtRequestResponse();
 
-                        CResult oret = ExecuteStoredProc(oGERP, "uspis_MOD_apVendorRequest", "SM", xmlstr.ToString(), "");
+                        CResult oret = ExecuteStoredProc(oGERP, "uspis_MOD_apVendorRequest", "SM", xmlstr, "");
                         if (oret.retType == 0)
                         {
-                            DataSet oDs = new DataSet();
-                            oDs = oret.retData as DataSet;
+                            DataSet oDs = oret.retData as DataSet;
 
                             oprice.RequestID = oDs.Tables[0].Rows[0]["RequestID"].ToString();
                             oprice.BarCode = oDs.Tables[0].Rows[0]["BarCode"].ToString();
@@ -881,11 +866,10 @@ namespace VendorSystemService
                         var xml = JsonConvert.DeserializeXNode(JSONString);
                         string xmlstr = xml.ToString();
 
-                        CResult oret = ExecuteStoredProc(oGERP, "uspis_MOD_apVendorRequest", "SM", xmlstr.ToString(), "");
+                        CResult oret = ExecuteStoredProc(oGERP, "uspis_MOD_apVendorRequest", "SM", xmlstr, "");
                         if (oret.retType == 0)
                         {
-                            DataSet oDs = new DataSet();
-                            oDs = oret.retData as DataSet;
+                            DataSet oDs = oret.retData as DataSet;
 
                             oprice.RequestID = oDs.Tables[0].Rows[0]["RequestID"].ToString();
                             oprice.BarCode = oDs.Tables[0].Rows[0]["BarCode"].ToString();
@@ -932,8 +916,7 @@ namespace VendorSystemService
                     CResult oret = ExecuteStoredProc(oGERP, "uspis_GET_apInvoice", "IN", xml.ToString(), "");
                     if (oret.retType == 0)
                     {
-                        DataSet oDs = new DataSet();
-                        oDs = oret.retData as DataSet;
+                        DataSet oDs = oret.retData as DataSet;
                         oDs.Tables[0].TableName = "invoicelist";
                         SendResult(oDs);
                     }
@@ -970,8 +953,7 @@ namespace VendorSystemService
                     CResult oret = ExecuteStoredProc(oGERP, "uspis_Get_apVendorRequest", "SM", xml.ToString(), "");
                     if (oret.retType == 0)
                     {
-                        DataSet oDs = new DataSet();
-                        oDs = oret.retData as DataSet;
+                        DataSet oDs = oret.retData as DataSet;
                         oDs.Tables[0].TableName = "apVendorRequest"; 
                         SendResult(oDs);
                     }
@@ -1003,8 +985,7 @@ namespace VendorSystemService
                     CResult oret = ExecuteQuery(oGERP, "SM_062", "SM", "<NewDataSet/>", "");
                     if (oret.retType == 0)
                     {
-                        DataSet oDs = new DataSet();
-                        oDs = oret.retData as DataSet;
+                        DataSet oDs = oret.retData as DataSet;
                         oDs.Tables[0].TableName = "inUnit";
                         SendResult(oDs);
                     }
@@ -1040,8 +1021,7 @@ namespace VendorSystemService
                     CResult oret = ExecuteStoredProc(oGERP, "uspis_GET_InfoForInvoice", "IN", xml.ToString(), "");
                     if (oret.retType == 0)
                     {
-                        DataSet oDs = new DataSet();
-                        oDs = oret.retData as DataSet;
+                        DataSet oDs = oret.retData as DataSet;
                         oDs.Tables[0].TableName = "vendInfo";
                         SendResult(oDs);
                     }
@@ -1078,8 +1058,7 @@ namespace VendorSystemService
                     CResult oret = ExecuteQuery(oGERP, "usppo_ReportPurchaseOrderItem_v2", "IN", xml.ToString(), "");
                     if (oret.retType == 0)
                     {
-                        DataSet oDs = new DataSet();
-                        oDs = oret.retData as DataSet;
+                        DataSet oDs = oret.retData as DataSet;
                         SendResult(oDs);
                     }
                     else
@@ -1115,8 +1094,7 @@ namespace VendorSystemService
                     CResult oret = ExecuteQuery(oGERP, "uspis_GET_dashBoardData", "IN", xml.ToString(), "");
                     if (oret.retType == 0)
                     {
-                        DataSet oDs = new DataSet();
-                        oDs = oret.retData as DataSet;
+                        DataSet oDs = oret.retData as DataSet;
                         if (oDs.Tables.Count > 0) oDs.Tables[0].TableName = "totalvalue";
                         if (oDs.Tables.Count > 1) oDs.Tables[1].TableName = "salesandreceipts";
                         if (oDs.Tables.Count > 2) oDs.Tables[2].TableName = "topsales";
@@ -1160,8 +1138,7 @@ namespace VendorSystemService
                     CResult oret = ExecuteStoredProc(oGERP, "uspin_GET_VendorSales", "IN", xml.ToString(), "");
                     if (oret.retType == 0)
                     {
-                        DataSet oDs = new DataSet();
-                        oDs = oret.retData as DataSet;
+                        DataSet oDs = oret.retData as DataSet;
                         if (oDs.Tables.Count > 0) oDs.Tables[0].TableName = "hdr";
                         if (oDs.Tables.Count > 1) oDs.Tables[1].TableName = "aphdr";
                         if (oDs.Tables.Count > 2) oDs.Tables[2].TableName = "apdtl";
@@ -1202,8 +1179,7 @@ namespace VendorSystemService
                     CResult oret = ExecuteStoredProc(oGERP, "uspin_GET_DocForBalance", "IN", xml.ToString(), "");
                     if (oret.retType == 0)
                     {
-                        DataSet oDs = new DataSet();
-                        oDs = oret.retData as DataSet;
+                        DataSet oDs = oret.retData as DataSet;
                         if (oDs.Tables.Count > 0) oDs.Tables[0].TableName = "hdr";
                         if (oDs.Tables.Count > 1) oDs.Tables[1].TableName = "dtl";
                         SendResult(oDs);
@@ -1245,8 +1221,7 @@ namespace VendorSystemService
                         }else if(bo.FieldName == "EndDate")
                             EndDate = bo.Value.Replace(".", "");
                     } 
-                    FilesRaw file = JsonConvert.DeserializeObject<FilesRaw>(JsonBody);
-                    foreach (FileRaw f in file.Files)
+                    foreach (FileRaw f in fraw.Files)
                     {
                         string[] filedata = f.FileData.Split(',');
                         if (filedata.Length > 1)
@@ -1267,8 +1242,7 @@ namespace VendorSystemService
                     CResult oret = ExecuteStoredProc(oGERP, "uspis_MOD_apVendBalanceClose", "IN", xml.ToString(), ""); 
                     if (oret.retType == 0)
                     {
-                        DataSet oDs = new DataSet();
-                        oDs = oret.retData as DataSet;
+                        DataSet oDs = oret.retData as DataSet;
                         if (oDs.Tables.Count > 0) oDs.Tables[0].TableName = "apVendBalanceClose";
                         SendResult(oDs);
                     }
