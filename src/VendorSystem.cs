@@ -765,7 +765,7 @@ namespace VendorSystemService
                 CGlobalsERP oGERP;
                 if (CheckLogin(out oGERP))
                 {
-                    List<InvtRequestResponse> opriceres = new List<InvtRequestResponse>();
+                    List<InvtRequestResponse> oresponses = new List<InvtRequestResponse>();
                     foreach (var request in requests)
                     {
                         foreach (FileRawInv file in request.Files)
@@ -796,34 +796,34 @@ namespace VendorSystemService
                         var xml = JsonConvert.DeserializeXNode(JSONString);
                         string xmlstr = xml.ToString();
 
-                        InvtRequestResponse oprice = new InvtRequestResponse();
+                        InvtRequestResponse oresponse = new InvtRequestResponse();
 
                         CResult oret = ExecuteStoredProc(oGERP, "uspis_MOD_apVendorRequest", "SM", xmlstr, "");
                         if (oret.retType == 0)
                         {
                             DataSet oDs = oret.retData as DataSet;
 
-                            oprice.RequestID = oDs.Tables[0].Rows[0]["RequestID"].ToString();
-                            oprice.BarCode = oDs.Tables[0].Rows[0]["BarCode"].ToString();
-                            oprice.DescrEng = oDs.Tables[0].Rows[0]["DescrEng"].ToString();
-                            oprice.BoxQty = Convert.ToDecimal(oDs.Tables[0].Rows[0]["BoxQty"].ToString());
-                            oprice.ReasonDescr = oDs.Tables[0].Rows[0]["ReasonDescr"].ToString();
-                            oprice.SaveState = oDs.Tables[0].Rows[0]["SaveState"].ToString();
-                            oprice.PicturePath = oDs.Tables[0].Rows[0]["PicturePath"].ToString();
-                            oprice.DocPath = oDs.Tables[0].Rows[0]["DocPath"].ToString();
-                            oprice.ResultType = oret.retType;
-                            oprice.ResultDescr = oret.retDesc;
+                            oresponse.RequestID = oDs.Tables[0].Rows[0]["RequestID"].ToString();
+                            oresponse.BarCode = oDs.Tables[0].Rows[0]["BarCode"].ToString();
+                            oresponse.DescrEng = oDs.Tables[0].Rows[0]["DescrEng"].ToString();
+                            oresponse.BoxQty = Convert.ToDecimal(oDs.Tables[0].Rows[0]["BoxQty"].ToString());
+                            oresponse.ReasonDescr = oDs.Tables[0].Rows[0]["ReasonDescr"].ToString();
+                            oresponse.SaveState = oDs.Tables[0].Rows[0]["SaveState"].ToString();
+                            oresponse.PicturePath = oDs.Tables[0].Rows[0]["PicturePath"].ToString();
+                            oresponse.DocPath = oDs.Tables[0].Rows[0]["DocPath"].ToString();
+                            oresponse.ResultType = oret.retType;
+                            oresponse.ResultDescr = oret.retDesc;
                         }
                         else
                         {
-                            oprice.RequestID = request.RequestID;
-                            oprice.ResultType = oret.retType;
-                            oprice.ResultDescr = oret.retDesc;
+                            oresponse.RequestID = request.RequestID;
+                            oresponse.ResultType = oret.retType;
+                            oresponse.ResultDescr = oret.retDesc;
                         }
-                        opriceres.Add(oprice);
+                        oresponses.Add(oresponse);
                     }
 
-                    SendResult(opriceres);
+                    SendResult(oresponses);
                 }
                 else
                     SendError(101, "Нэвтэрч чадсангүй!.");
@@ -1076,7 +1076,7 @@ namespace VendorSystemService
         }
         #endregion
 
-        #region Set Dashaboard
+        #region Set Dashboard
         [WebMethod(EnableSession = true)]
         [System.Web.Script.Services.ScriptMethod(ResponseFormat = System.Web.Script.Services.ResponseFormat.Json, UseHttpGet = true)]
         public void SetDashboard()
